@@ -245,8 +245,6 @@ public class RemoteUdderController : MonoBehaviour {
 				float tempxpos = udderBlobs[3].transform.localPosition.x;
 				udderBlobs[3].transform.localPosition = new Vector3(tempxpos,-4.46f,originalMilkBlobs[3].localPosition.z);
 				udder4Dragged = true;
-				// Udder 4 returns early, so only udders 1 to 3 raise the mirrored milk level.
-				return;
 			}
 			// Each pull adds 0.007 to the height until it passes -7.97, after which the mirrored
 			// level stops rising.

@@ -102,7 +102,7 @@ public class UdderController : MonoBehaviour {
 	// Draw objects
 	public GameObject draw;
 	public GameObject RematchHover; // Buttons to hide in case of draw
-	private bool isDraw = false; 
+	private bool isDraw = true; 
 
 	// Background
 	public GameObject background;

@@ -17,11 +17,28 @@ public class RaceTests {
 		Console.SetOut(output);
 		RealTimeRoom.folder = Directory.CreateTempSubdirectory().FullName;
 		MainMenuController.isMultiplayer = online;
+		RemoteUdderController.opponentName = string.Empty;
+		RemoteUdderController.isRematch = false;
+		UdderController.myAliasSent = false;
 		GameServiceController.Instance.scores.Clear();
 		Engine.builder = Program.build;
 		SceneManager.LoadScene(1);
 		Program.run("wait 0.1");
 		return UnityEngine.Object.FindObjectOfType<UdderController>();
+	}
+
+	// Packets from the other copy, through the room
+	static void opponent(params string[] packets) {
+		File.AppendAllLines(Path.Combine(RealTimeRoom.folder, "opponent"), packets);
+		Program.run("wait 0.1");
+	}
+
+	static string[] sent() {
+		return File.ReadAllLines(Path.Combine(RealTimeRoom.folder, RealTimeRoom.alias));
+	}
+
+	static RemoteUdderController remote(UdderController game) {
+		return game.secondPlayer.GetComponent<RemoteUdderController>();
 	}
 
 	static void fillThePail() {
@@ -55,5 +72,62 @@ public class RaceTests {
 		long score = GameServiceController.Instance.scores.Single();
 		int[] parts = time.Split(':').Select(int.Parse).ToArray();
 		Assert.Equal((parts[0] * 60 + parts[1]) * 100 + parts[2], score / 10);
+	}
+
+	[Fact]
+	public void onlineRaceWaitsForBothAndMirrorsTheOpponentWhoWins() {
+		UdderController game = start(true);
+		Assert.True(game.waitingPanel.activeSelf);
+		Assert.StartsWith("Waiting", game.waitingText.text);
+		Assert.Equal("", game.minutes.text);
+
+		opponent("Name:AnAliasOfTwentyChars", "Ready", "ReceivedReady", "AliasReceived", "Udder4");
+		Assert.False(game.waitingPanel.activeSelf);
+		Assert.NotEqual("", game.minutes.text);
+		Assert.Equal(-8.943f, remote(game).milkLevel.transform.localPosition.y, 3);
+		Assert.True(remote(game).udderBlobs[3].activeSelf);
+		Assert.Subset(sent().ToHashSet(), new[] { "Name:" + MainMenuController.myAlias, "Ready", "ReceivedReady", "AliasReceived" }.ToHashSet());
+
+		// The opponent finishes first
+		opponent("OpponentFinished", "Time:00:05:00");
+		fillThePail();
+		Assert.True(remote(game).youLose.activeInHierarchy);
+		Assert.False(remote(game).youWin.activeInHierarchy);
+		Assert.Equal("00:05:00", remote(game).remoteScore.text);
+		Assert.Equal("AnAliasOfTwen...", remote(game).opponentNameText.text);
+		Assert.Contains("OpponentFinished", sent());
+	}
+
+	[Fact]
+	public void equalFinalTimesDraw() {
+		UdderController game = start(true);
+		opponent("Ready", "ReceivedReady");
+		fillThePail();
+		Assert.True(remote(game).youWin.activeInHierarchy);
+
+		opponent("OpponentFinished", "Time:" + game.yourTime.text);
+		Assert.True(game.draw.activeInHierarchy);
+		Assert.False(remote(game).youWin.activeInHierarchy);
+		Assert.False(remote(game).youLose.activeInHierarchy);
+	}
+
+	[Fact]
+	public void rematchReloadsTheRaceOnBothCopies() {
+		UdderController game = start(true);
+		opponent("Ready", "ReceivedReady");
+		fillThePail();
+
+		Program.run("click startRematch");
+		UdderController rematch = UnityEngine.Object.FindObjectOfType<UdderController>();
+		Assert.NotSame(game, rematch);
+		Assert.True(rematch.waitingPanel.activeSelf);
+		Assert.Contains("DoRematch", sent());
+		Program.run("click sendRematchRequest");
+		Assert.Equal("RematchRequest", sent().Last());
+
+		// The other copy asks for it
+		opponent("DoRematch");
+		Assert.NotSame(rematch, UnityEngine.Object.FindObjectOfType<UdderController>());
+		Assert.True(MainMenuController.isMultiplayer);
 	}
 }
