@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Facebook.Unity;
 using Telrolin.Plugins.GameServices;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -20,6 +21,7 @@ public class RaceTests {
 		RemoteUdderController.opponentName = string.Empty;
 		RemoteUdderController.isRematch = false;
 		UdderController.myAliasSent = false;
+		FB.IsInitialized = FB.IsLoggedIn = false;
 		GameServiceController.Instance.scores.Clear();
 		Engine.builder = Program.build;
 		SceneManager.LoadScene(1);
@@ -129,5 +131,60 @@ public class RaceTests {
 		opponent("DoRematch");
 		Assert.NotSame(rematch, UnityEngine.Object.FindObjectOfType<UdderController>());
 		Assert.True(MainMenuController.isMultiplayer);
+	}
+
+	[Fact]
+	public void pauseStopsTheTimerAndThePullsAndEscapeTwiceGoesToTheMenu() {
+		UdderController game = start(false);
+		Program.run("click pauseGame");
+		string time = game.milliSecs.text;
+		float level = game.milkLevel.transform.localPosition.y;
+		Program.run("pull 1 2");
+		Assert.True(game.panel.activeSelf);
+		Assert.Equal(time, game.milliSecs.text);
+		Assert.Equal(level, game.milkLevel.transform.localPosition.y);
+
+		Program.run("click resumeGame");
+		Program.run("pull 1 2");
+		Assert.NotEqual(time, game.milliSecs.text);
+		Assert.True(game.milkLevel.transform.localPosition.y > level);
+
+		Program.run("escape");
+		Assert.True(game.panel.activeSelf);
+		Program.run("escape");
+		Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
+	}
+
+	[Fact]
+	public void twoFinishesShowOneInterstitialAndTheLeaderboardBestFirst() {
+		start(false);
+		PlayerPrefs.SetInt("gamescount", 0);
+		Program.run("pull 1");
+		fillThePail();
+		Program.run("wait 1.5");
+		Program.run("click restartLevel");
+		fillThePail();
+		Program.run("wait 1.3");
+		Assert.DoesNotContain("Ads", output.ToString());
+		Program.run("wait 0.2");
+		Assert.Contains("Ads: interstitial shown", output.ToString());
+
+		UdderController game = UnityEngine.Object.FindObjectOfType<UdderController>();
+		Program.run("click inviteFriends");
+		Assert.Contains("Invite friends: " + game.yourTime.text, output.ToString());
+		Program.run("click showLeaderBoards");
+		long[] scores = GameServiceController.Instance.scores.ToArray();
+		Assert.Contains("Leaderboard: " + scores[1] + ", " + scores[0], output.ToString());
+	}
+
+	[Fact]
+	public void facebookLoginHidesTheButtonAndBothLoggedInIsASocialHit() {
+		UdderController game = start(true);
+		Program.run("click connectWithFacebook");
+		Assert.True(FB.IsInitialized);
+		Assert.False(game.connectWithFbButton.activeSelf);
+
+		opponent("FacebookLoggedIn");
+		Assert.Contains("Analytics social hit: Facebook, Both players logged in", output.ToString());
 	}
 }
