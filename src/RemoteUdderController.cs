@@ -54,10 +54,10 @@ public class RemoteUdderController : MonoBehaviour {
 		originalMilkBlobs[2] = udderBlobs[2].transform;
 		originalMilkBlobs[3] = udderBlobs[3].transform;
 
-		originalUdders[0] = udderBlobs[0].transform;
-		originalUdders[1] = udderBlobs[1].transform;
-		originalUdders[2] = udderBlobs[2].transform;
-		originalUdders[3] = udderBlobs[3].transform;
+		originalUdders[0] = udders[0].transform;
+		originalUdders[1] = udders[1].transform;
+		originalUdders[2] = udders[2].transform;
+		originalUdders[3] = udders[3].transform;
 
 		// Names longer than 13 characters are cut and given an ellipsis, so a 20-character alias
 		// shows as its first 13 characters plus "...".
@@ -162,14 +162,14 @@ public class RemoteUdderController : MonoBehaviour {
 	// Called when some data is received from opponent
 	public void recieveSomeData(string data) {
 
-		// Only the first alias is kept and acknowledged, so the repeated "Name:" packets the
-		// sender keeps broadcasting are ignored afterwards.
+		// Only the first alias is kept, but every "Name:" packet is acknowledged, so the sender
+		// stops rebroadcasting even when an earlier acknowledgement was lost.
 		if(data.StartsWith("Name:")) {
 			if(opponentName.Equals(string.Empty)) {
 				// Save my opponent's alias if haven't already 
 				opponentName = data.Substring(5);
-				MainMenuController.sendPacket("AliasReceived");
 			}
+			MainMenuController.sendPacket("AliasReceived");
 
 			return;
 		}
@@ -180,7 +180,7 @@ public class RemoteUdderController : MonoBehaviour {
 		else if(data.Equals("Ready")) {
 			if(meReady) {
 				opponentReady = true;
-				bothPlayersReady = true;
+				bothPlayersReady = opponentReceivedReady; // only once the opponent has acknowledged our "Ready"
 			}
 			else {
 				opponentReady = true;

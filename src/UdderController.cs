@@ -217,12 +217,12 @@ public class UdderController : MonoBehaviour {
 
 		if(MainMenuController.isMultiplayer == true) { // In case of multiplayer game
 			// In multiplayer the game stays paused until the handshake completes, but once
-			// finished it is left unpaused by this check.
+			// finished it is left unpaused by this check; a pause the player asked for stays.
 			if(secondPlayer.GetComponent<RemoteUdderController>().bothPlayersReady == false && !hasFinished == true) {
 				// will pause at first till both players are ready
 				isPaused = true;
 			}
-			else {
+			else if(!panel.activeSelf) {
 				isPaused = false;
 			}
 
