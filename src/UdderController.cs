@@ -165,9 +165,8 @@ public class UdderController : MonoBehaviour {
 	void checkUdderDrags(GameObject udder) {
 		Vector3 tempMousePosition = Input.mousePosition;
 
-		bool tempCondition = udder.GetComponent<GameObjectExtension>().clickedPosition != tempMousePosition ? true : false;
 		if(udder.GetComponent<GameObjectExtension>().clickedPosition.y > 0f || udder.GetComponent<GameObjectExtension>().clickedPosition.y < 0f) {
-			if(tempCondition == true) {
+			if(udder.GetComponent<GameObjectExtension>().clickedPosition != tempMousePosition) {
 				udder.GetComponent<GameObjectExtension>().beingDragged = true;
 				udder.GetComponent<GameObjectExtension>().dragRatio = udder.GetComponent<GameObjectExtension>().clickedPosition.y - Camera.main.ScreenToWorldPoint(tempMousePosition).y;
 			}
@@ -313,9 +312,8 @@ public class UdderController : MonoBehaviour {
 
 	private void rayTouchOrMouse(Ray rayTouch, int id) {
 		RaycastHit2D rayTouchHit = Physics2D.GetRayIntersection (rayTouch);
-		bool tempCondition = false;
 
-		if(rayTouchHit.collider != null && tempCondition == false) {
+		if(rayTouchHit.collider != null) {
 			if(rayTouchHit.collider.transform.gameObject == udder1) {
 
 				if(udder1.GetComponent<GameObjectExtension>().fingerId == -1) { 
