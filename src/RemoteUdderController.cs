@@ -124,7 +124,7 @@ public class RemoteUdderController : MonoBehaviour {
 		// switched on once.
 		if(!milkLevelIsActive) {
 			if(milkLevel.transform.localPosition.y > -8.9f) {
-				milkLevel.SetActive((true));
+				milkLevel.SetActive(true);
 				milkLevelIsActive = true;
 			}
 		}
@@ -265,7 +265,7 @@ public class RemoteUdderController : MonoBehaviour {
 		}
 		else if(data.Equals("FacebookLoggedIn")) {
 			if(FB.IsLoggedIn) {
-				googleAnalytics.LogSocial(new SocialHitBuilder().SetSocialNetwork("Facebook").SetCampaignName(("Both players logged in")));
+				googleAnalytics.LogSocial(new SocialHitBuilder().SetSocialNetwork("Facebook").SetCampaignName("Both players logged in"));
 			}
 		}
 	}
